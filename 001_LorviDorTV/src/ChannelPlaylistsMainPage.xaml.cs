@@ -15,7 +15,6 @@ using Youtube.ChannelPlaylists;
 
 namespace LorviDor.TV
 {
-    [XamlFilePath("Portrait\\ChannelPlaylistsMainPage.xaml")]
     [DesignTimeVisible(false)]
     public partial class ChannelPlaylistsMainPage : ContentPage
     {

@@ -2,7 +2,6 @@
  * A second ad banner element with no properties of its own, driven only through delegate fields
  * such as LoadAdsRequest, which CheckAds invokes.
  */
-using Android.Widget;
 using LorviDor.TV;
 using System;
 using Xamarin.Forms;

@@ -38,7 +38,7 @@ namespace LorviDor.TV
 
                 // The query is joined as is after a fixed quoted prefix, and the trailing
                 // parameters are passed exactly as given.
-                var url = "https://www.youtube.com/results?search_query=\"Pakistani\" " + query + "&sp=EgIQAg%253D%253D&hl=en";
+                var url = Youtube.ChannelPlaylists.Playlist.YoutubeUrl + "/results?search_query=\"Pakistani\" " + query + "&sp=EgIQAg%253D%253D&hl=en";
 
                 string response = await client.DownloadStringTaskAsync(url);
                 var document = htmlParser.ParseDocument(response);

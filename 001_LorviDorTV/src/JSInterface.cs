@@ -3,7 +3,6 @@
  * static callback that the hosting code assigns.
  */
 using System;
-using Android.OS;
 using Android.Webkit;
 using Java.Interop;
 

@@ -18,12 +18,14 @@ namespace Youtube.ChannelPlaylists
 
         public static event EventHandler RequestCompleted;
 
+        public static string YoutubeUrl => Environment.GetEnvironmentVariable("YOUTUBE_URL") ?? "https://www.youtube.com";
+
         public static async Task<List<PlaylistInfo>> GetPlaylistsAsync(string channelId)
         {
             WebClient client = new WebClient();
             client.CachePolicy = new RequestCachePolicy(RequestCacheLevel.NoCacheNoStore);
             client.DownloadStringCompleted += Client_DownloadStringCompleted;
-            var data = await client.DownloadStringTaskAsync($"https://www.youtube.com/channel/{channelId}/playlists?hl=en");
+            var data = await client.DownloadStringTaskAsync($"{YoutubeUrl}/channel/{channelId}/playlists?hl=en");
             var htmlDoc = HtmlParser.Default.ParseDocument(data);
             var list = new List<PlaylistInfo>();
             var chUl = htmlDoc.GetElementById("channels-browse-content-grid");
@@ -79,7 +81,7 @@ namespace Youtube.ChannelPlaylists
         public static IEnumerable<PlaylistInfo> GetPlaylistsOneByOne(string channelId)
         {
             WebClient client = new WebClient();
-            var data = client.DownloadStringTaskAsync($"https://www.youtube.com/channel/{channelId}/playlists?hl=en").Result;
+            var data = client.DownloadStringTaskAsync($"{YoutubeUrl}/channel/{channelId}/playlists?hl=en").Result;
             var htmlDoc = HtmlParser.Default.ParseDocument(data);
             var list = new List<PlaylistInfo>();
             var chUl = htmlDoc.GetElementById("channels-browse-content-grid");
@@ -147,7 +149,7 @@ namespace Youtube.ChannelPlaylists
             var list = new List<Video>();
             try
             {
-                string videoInfoUrl = $"https://www.youtube.com/get_video_info?video_id={videoId}&el=detailpage&hl=en";
+                string videoInfoUrl = $"{YoutubeUrl}/get_video_info?video_id={videoId}&el=detailpage&hl=en";
                 var request = (HttpWebRequest)WebRequest.Create(videoInfoUrl);
                 var response = (HttpWebResponse)request.GetResponse();
                 var responseStream = response.GetResponseStream();

@@ -1,5 +1,4 @@
 using Acr.UserDialogs;
-using Norrinex.Controls.Ads;
 using Octane.Xamarin.Forms.VideoPlayer.Events;
 using System;
 using System.Collections.Generic;

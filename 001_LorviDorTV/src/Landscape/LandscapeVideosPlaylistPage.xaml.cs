@@ -1,6 +1,5 @@
 using Acr.UserDialogs;
 using Newtonsoft.Json;
-using LorviDor.TV.Responses;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
