@@ -12,7 +12,6 @@ namespace LorviDor.Phone
         readonly BlockingCollection<Action> queue = new BlockingCollection<Action>();
         readonly Thread thread;
         int running;
-        int asyncOperations;
         long lastWork = Environment.TickCount64;
 
         public MainLoop()
@@ -22,9 +21,6 @@ namespace LorviDor.Phone
         }
 
         public bool IsMainThread => Thread.CurrentThread == thread;
-
-        /// <summary>Async void methods of the app that started on this loop and have not finished.</summary>
-        public int AsyncOperations => Volatile.Read(ref asyncOperations);
 
         public bool IdleFor(int milliseconds)
         {
@@ -57,10 +53,6 @@ namespace LorviDor.Phone
         public override void Post(SendOrPostCallback d, object state) => Enqueue(() => d(state));
 
         public override void Send(SendOrPostCallback d, object state) => Invoke(() => d(state));
-
-        public override void OperationStarted() => Interlocked.Increment(ref asyncOperations);
-
-        public override void OperationCompleted() => Interlocked.Decrement(ref asyncOperations);
 
         public override SynchronizationContext CreateCopy() => this;
 

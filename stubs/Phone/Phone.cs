@@ -43,7 +43,10 @@ namespace LorviDor.Phone
             lock (traceLock)
             {
                 if (!tracing)
+                {
                     Trace.Listeners.Add(new ReportListener());
+                    DiagnosticListener.AllListeners.Subscribe(new NetworkWatch());
+                }
                 tracing = true;
             }
             while (reports.TryDequeue(out _)) { }
@@ -224,7 +227,7 @@ namespace LorviDor.Phone
         }
 
         /// <summary>
-        /// Waits until the main loop has been idle for a while with no async handler running and no
+        /// Waits until the main loop has been idle for a while with no request under way and no
         /// progress dialog still changing, or until an alert waits for an answer.
         /// </summary>
         void Settle()
@@ -243,7 +246,7 @@ namespace LorviDor.Phone
                 }
                 if (!dialogs.IsEmpty && loop.IdleFor(150))
                     return;
-                if (loop.IdleFor(300) && loop.AsyncOperations == 0
+                if (loop.IdleFor(300) && NetworkWatch.Requests == 0
                     && (showing.Count == 0 || Environment.TickCount64 - dialogChanged > 2500))
                     return;
             }
@@ -382,6 +385,32 @@ namespace LorviDor.Phone
                 Application.Current = null;
             });
             loop.Dispose();
+        }
+
+        /// <summary>Counts the app's HTTP requests under way, as the phone's network would see them.</summary>
+        sealed class NetworkWatch : IObserver<DiagnosticListener>, IObserver<KeyValuePair<string, object>>
+        {
+            static int requests;
+
+            public static int Requests => Volatile.Read(ref requests);
+
+            public void OnNext(DiagnosticListener listener)
+            {
+                if (listener.Name == "HttpHandlerDiagnosticListener")
+                    listener.Subscribe(this);
+            }
+
+            public void OnNext(KeyValuePair<string, object> e)
+            {
+                if (e.Key == "System.Net.Http.HttpRequestOut.Start")
+                    Interlocked.Increment(ref requests);
+                else if (e.Key == "System.Net.Http.HttpRequestOut.Stop")
+                    Interlocked.Decrement(ref requests);
+            }
+
+            public void OnCompleted() { }
+
+            public void OnError(Exception error) { }
         }
 
         sealed class ReportListener : TraceListener

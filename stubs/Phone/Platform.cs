@@ -88,7 +88,7 @@ namespace LorviDor.Phone
     // Nothing is ever loaded into the image cache without a renderer; UriImageSource only needs a store to exist.
     sealed class NoStorage : IIsolatedStorageFile
     {
-        public Task CreateDirectoryAsync(string path) => throw new NotSupportedException();
+        public Task CreateDirectoryAsync(string path) => Task.CompletedTask;
         public Task<bool> GetDirectoryExistsAsync(string path) => Task.FromResult(false);
         public Task<bool> GetFileExistsAsync(string path) => Task.FromResult(false);
         public Task<DateTimeOffset> GetLastWriteTimeAsync(string path) => throw new NotSupportedException();
