@@ -28,6 +28,7 @@ namespace LorviDor.Tests
             Environment.SetEnvironmentVariable("PHONE_PREFERENCES", preferences);
             foreach (var name in settings)
                 Environment.SetEnvironmentVariable(name, null);
+            TV.Portrait.MainPage.IsDataSourceModified = false;
             YouTube = YouTubeServer.Start(Data());
             Environment.SetEnvironmentVariable("YOUTUBE_URL", YouTube.Url);
         }

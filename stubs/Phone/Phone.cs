@@ -6,6 +6,7 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
@@ -27,6 +28,7 @@ namespace LorviDor.Phone
         readonly MainLoop loop = new MainLoop();
         readonly ConcurrentQueue<object> dialogs = new ConcurrentQueue<object>();
         readonly List<Action<string>> touchables = new List<Action<string>>();
+        readonly ConditionalWeakTable<Page, object> pages = new ConditionalWeakTable<Page, object>();
         Page shown;
         bool background;
 
@@ -59,8 +61,8 @@ namespace LorviDor.Phone
                 DependencyService.Register<IAdInterstitialService, AdInterstitialService>();
                 DependencyService.Register<IFacebookAdInterstitial, FacebookAdInterstitial>();
                 DependencyService.Register<IBaseUrl, BaseUrl>();
-                MessagingCenter.Subscribe<Page, AlertArguments>(this, Page.AlertSignalName, (page, alert) => dialogs.Enqueue(alert));
-                MessagingCenter.Subscribe<Page, ActionSheetArguments>(this, Page.ActionSheetSignalName, (page, sheet) => dialogs.Enqueue(sheet));
+                MessagingCenter.Subscribe<Page, AlertArguments>(this, Page.AlertSignalName, (page, alert) => Show(page, alert));
+                MessagingCenter.Subscribe<Page, ActionSheetArguments>(this, Page.ActionSheetSignalName, (page, sheet) => Show(page, sheet));
                 Android.Content.Context.ActivityStarted += ActivityStarted;
                 App = new App();
                 foreach (var element in App.Descendants())
@@ -132,6 +134,13 @@ namespace LorviDor.Phone
                 return "nothing numbered " + number;
             touchables[number - 1](match.Groups[2].Success ? match.Groups[2].Value : null);
             return null;
+        }
+
+        /// <summary>Shows the alerts of this phone's pages (not of an app started before it in this process).</summary>
+        void Show(Page page, object dialog)
+        {
+            if (pages.TryGetValue(page, out _))
+                dialogs.Enqueue(dialog);
         }
 
         string Answer(object dialog, string line)
@@ -219,7 +228,10 @@ namespace LorviDor.Phone
             if (element is TabbedPage tabbed)
                 tabbed.CurrentPageChanged += (sender, e) => ShowCurrent();
             if (element is Page page)
+            {
+                pages.AddOrUpdate(page, null);
                 page.IsPlatformEnabled = true;
+            }
             if (element is AdMobView adMob)
                 adMob.LoadAdsRequest = () => Report("AdMob banner: asked for an ad");
             if (element is FacebookAdView facebook)
