@@ -52,6 +52,8 @@ namespace LorviDor.Phone
                 tracing = true;
             }
             while (reports.TryDequeue(out _)) { }
+            foreach (var left in ProgressDialog.Showing)
+                left.Hide(); // left showing by an app started before in this process
             loop.Invoke(() =>
             {
                 Device.PlatformServices = new PlatformServices(loop);
