@@ -48,12 +48,13 @@ namespace LorviDor.Phone
                 {
                     Trace.Listeners.Add(new ReportListener());
                     DiagnosticListener.AllListeners.Subscribe(new NetworkWatch());
+                    ProgressDialog.Hidden += progress => Report("progress closed: " + progress.Title);
                 }
                 tracing = true;
             }
-            while (reports.TryDequeue(out _)) { }
             foreach (var left in ProgressDialog.Showing)
                 left.Hide(); // left showing by an app started before in this process
+            while (reports.TryDequeue(out _)) { }
             loop.Invoke(() =>
             {
                 Device.PlatformServices = new PlatformServices(loop);
@@ -260,7 +261,7 @@ namespace LorviDor.Phone
                 }
                 if (!dialogs.IsEmpty && loop.IdleFor(150))
                     return;
-                if (loop.IdleFor(300) && NetworkWatch.Requests == 0
+                if (loop.IdleFor(300) && NetworkWatch.Requests == 0 && ThreadPool.PendingWorkItemCount == 0
                     && (showing.Count == 0 || Environment.TickCount64 - dialogChanged > 2500))
                     return;
             }
