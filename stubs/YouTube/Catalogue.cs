@@ -29,6 +29,11 @@ namespace YouTube.StandIn
         {
             return Videos.FirstOrDefault(v => v.Id == id);
         }
+
+        internal CatalogueFormat Format(int itag)
+        {
+            return Formats[itag.ToString(System.Globalization.CultureInfo.InvariantCulture)];
+        }
     }
 
     public sealed class CatalogueChannel

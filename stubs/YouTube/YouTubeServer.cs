@@ -181,7 +181,7 @@ namespace YouTube.StandIn
                 return (200, "application/x-www-form-urlencoded", "status=fail&errorcode=150&reason=" + E("This video is unavailable."));
             var streams = video.Streams.Select(itag =>
             {
-                var format = _catalogue.Formats[itag.ToString(CultureInfo.InvariantCulture)];
+                var format = _catalogue.Format(itag);
                 var type = format.Codecs == null ? format.Mime : $"{format.Mime}; codecs=\"{format.Codecs}\"";
                 return $"itag={itag}&url={E(StreamUrl(video, itag))}&type={E(type)}&quality={E(format.Quality)}";
             });
@@ -221,7 +221,7 @@ namespace YouTube.StandIn
                 return null;
             return video.Streams.Select(itag =>
             {
-                var format = _catalogue.Formats[itag.ToString(CultureInfo.InvariantCulture)];
+                var format = _catalogue.Format(itag);
                 return new { Url = StreamUrl(video, itag), format.Height, QualityLabel = format.Height + "p" };
             }).ToList();
         }
@@ -241,7 +241,7 @@ namespace YouTube.StandIn
 
         private string StreamUrl(CatalogueVideo video, int itag)
         {
-            var format = _catalogue.Formats[itag.ToString(CultureInfo.InvariantCulture)];
+            var format = _catalogue.Format(itag);
             var seconds = Duration(video).TotalSeconds.ToString("0.000", CultureInfo.InvariantCulture);
             return $"{Url}/videoplayback?id={E(video.Id)}&itag={itag}&mime={E(format.Mime)}&dur={seconds}";
         }
