@@ -22,6 +22,8 @@ namespace LorviDor.Tests
         protected readonly YouTubeServer YouTube;
         protected LorviDor.Phone.Phone Phone = new LorviDor.Phone.Phone();
         protected string Screen = "";
+        /// <summary>Every screen so far, with what the stand-ins reported on it.</summary>
+        protected string Seen = "";
 
         protected AppTest()
         {
@@ -78,13 +80,17 @@ namespace LorviDor.Tests
             Preferences.Set("ChannelsData", JsonConvert.SerializeObject(channels));
         }
 
-        protected string Start() => Screen = Phone.Start();
+        protected string Start()
+        {
+            Seen += Screen = Phone.Start();
+            return Screen;
+        }
 
         /// <summary>Types each command in turn and keeps the last screen.</summary>
         protected string Do(params string[] commands)
         {
             foreach (var command in commands)
-                Screen = Phone.Do(command);
+                Seen += Screen = Phone.Do(command);
             return Screen;
         }
 

@@ -30,6 +30,7 @@ namespace LorviDor.Tests
             Do("back");
             Assert.Contains("[3] frame\n  image http://img.test/" + DramaNagar + ".jpg\n  Drama Nagar\n", Screen);
             Assert.Contains("Rangeen Drama", Screen);
+            Assert.DoesNotContain("off the main thread", Seen);
         }
 
         [Fact]
@@ -54,6 +55,7 @@ namespace LorviDor.Tests
             Assert.Contains("ALERT Error!: Please try again later...", Screen);
             Answer("OK");
             Assert.Equal(DramaNagar, SavedIds());
+            Assert.DoesNotContain("off the main thread", Seen);
         }
 
         [Fact]

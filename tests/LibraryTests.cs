@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Threading.Tasks;
 using Xunit;
@@ -32,7 +33,8 @@ namespace LorviDor.Tests
             using var server = TestYouTube.Start("""
                 {"channels": [{"id": "UCtest", "title": "Test TV", "playlists": [
                     {"id": "PLone", "title": "First Drama", "thumbnail": "http://img.test/one/hqdefault.jpg", "videos": ["v1", "v2"]},
-                    {"id": "PLtwo", "title": "Second Drama", "thumbnail": "http://img.test/two.jpg", "videos": ["v3"]}]}]}
+                    {"id": "PLtwo", "title": "Second Drama", "thumbnail": "http://img.test/two.jpg", "videos": ["v3"]}]},
+                    {"id": "UCempty", "title": "Empty TV"}]}
                 """);
             var counts = new List<int>();
             Playlist.ElementsProcessed = counts.Add;
@@ -44,6 +46,7 @@ namespace LorviDor.Tests
                 new[] { "First Drama|PLone|http://img.test/one/hqdefault.jpg|2 videos", "Second Drama|PLtwo|http://img.test/two.jpg|1 video" },
                 playlists.Select(p => $"{p.Title}|{p.PlaylistId}|{p.ThumbnailUrl}|{p.CountLabel}"));
             Assert.Equal(new[] { 1, 2 }, counts);
+            Assert.Empty(await Playlist.GetPlaylistsAsync("UCempty"));
         }
 
         [Fact]
@@ -62,6 +65,16 @@ namespace LorviDor.Tests
             Assert.Equal("video/mp4; codecs=\"avc1.42001E, mp4a.40.2\"", streams[0].VideoType);
             Assert.All(streams, v => Assert.StartsWith(server.Url + "/videoplayback?id=vid1&itag=" + v.ITage, v.Url));
             Assert.Null(await Playlist.GetVideoUrl("unknown"));
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                Assert.Equal(90, (await Playlist.GetVideoUrl("vid1"))[0].Duration);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
 
         [Fact]

@@ -124,8 +124,15 @@ namespace LorviDor.Tests
             Push(() => new LandscapeMediaPlayerPage("khamoshiHigh", Videos("khamoshiHigh")));
             See("ALERT Video: Sorry! no video in low format");
             Assert.Contains("video player: (no source)", Screen);
+            Assert.DoesNotContain("progress:", Screen);
             Answer("OK");
-            Do("cancel");
+            Do("back");
+            // A video whose lookup fails says so too.
+            Push(() => new LandscapeMediaPlayerPage("khamoshiNone", Videos("khamoshiNone")));
+            See("ALERT Video: Sorry! no video in low format");
+            Assert.DoesNotContain("progress:", Screen);
+            Answer("OK");
+            Do("back");
             WebPlayer(0, "khamoshiNone", "dilMehndi1");
             See("ALERT Video Error: Unable to Play video in low format");
             Answer("OK");

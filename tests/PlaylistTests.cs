@@ -96,6 +96,30 @@ namespace LorviDor.Tests
             Do(NumberOf("Barsaat"));
             Assert.Contains("== LandscapeVideosPlaylistPage", Screen);
             Assert.Contains("  Barsaat 38\n", Screen);
+            Assert.DoesNotContain("off the main thread", Seen);
+        }
+
+        // LandscapePlaylistPage.LoadVideos: cached playlists that can't be read are fetched again,
+        // once, and cached; when that fetch fails too, the page says so and goes back.
+        [Fact]
+        public void UnreadableCacheIsFetchedAgainAndCached_AFailedFetchSaysSo()
+        {
+            Saved(DramaNagar);
+            Preferences.Set(DramaNagar, "not json");
+            Start();
+            Do(NumberOf("Drama Nagar"));
+            Assert.Equal(2, Numbers("favorite_icon").Count());
+            Assert.Equal(new[] { "PLbarsaat", "PLkhamoshi" }, Stored(DramaNagar).Select(p => p.VideoId));
+            Assert.Contains("~ progress closed: Loading Now", Screen);
+
+            Preferences.Set(DramaNagar, "not json");
+            YouTube.Dispose();
+            Do("back");
+            Do(NumberOf("Drama Nagar"));
+            Assert.Contains("ALERT Netwrok Erro!", Screen);
+            Assert.DoesNotContain("progress:", Screen);
+            Answer("OK");
+            Assert.Contains("tabs: [1] Channels* [2] Favorite Dramas", Screen);
         }
 
         // Job 6: the newest 36 of the 38-video playlist, newest first, and the player question.
@@ -145,6 +169,7 @@ namespace LorviDor.Tests
             Do("1");
             Do(NumberOf("Drama Nagar"));
             Assert.Contains("ALERT Internt Error!", Screen);
+            Assert.DoesNotContain("progress:", Screen);
             Answer("OK");
             Assert.Contains("tabs: [1] Channels* [2] Favorite Dramas", Screen);
             Assert.Contains("  Drama Nagar\n", Screen);

@@ -51,6 +51,7 @@ namespace LorviDor.Tests
             Do("1 mehndi");
             Assert.Contains(YouTube.Requests, r => r == "/api/search?q=%22Drama%20Nagar%22%3A%20mehndi&page=1");
             Assert.Contains("Khamoshi Mehndi\n  Duration:", Screen);
+            Assert.DoesNotContain("off the main thread", Seen);
         }
 
         [Fact]

@@ -71,7 +71,7 @@ namespace LorviDor.TV
                 {
                     Preferences.Remove($"{_channelId}");
                 }
-                await Task.Run(() => { LoadVideos(); });
+                await LoadVideos();
             }
         }
 
@@ -96,11 +96,11 @@ namespace LorviDor.TV
             {
                 if (Connectivity.NetworkAccess == NetworkAccess.Internet)
                 {
-                    await Task.Run(() => { LoadVideos(); });
+                    await LoadVideos();
                 }
                 else
                 {
-
+                    progress.Hide();
                     await DisplayAlert("Internt Error!", "Sorry! your internet connection is not working, please connect to internet and then try", "OK");
                     Navigation.PopToRootAsync(true);
 
@@ -115,7 +115,7 @@ namespace LorviDor.TV
 
 
 
-        public async void LoadVideos()
+        public async Task LoadVideos()
         {
             try
             {
@@ -165,10 +165,13 @@ namespace LorviDor.TV
         {
             double count = 0;
             progress.Title = string.IsNullOrWhiteSpace(progressMsg) ? "Checking for Dramas" : progressMsg;
-            Youtube.ChannelPlaylists.Playlist.RequestCompleted += (object ss, System.EventArgs ee) =>
+            EventHandler requestCompleted = null;
+            requestCompleted = (object ss, System.EventArgs ee) =>
             {
+                Youtube.ChannelPlaylists.Playlist.RequestCompleted -= requestCompleted;
                 progress.Title = $"Processing Videos";
             };
+            Youtube.ChannelPlaylists.Playlist.RequestCompleted += requestCompleted;
 
             Youtube.ChannelPlaylists.Playlist.ElementsProcessed = (c) =>
             {

@@ -37,7 +37,7 @@ namespace LorviDor.TV
 
             progress = UserDialogs.Instance.Progress("Loading Channels Data", null, null, true, null);
             searchFAButton.Clicked += SearchFAButton_Clicked;
-            Task.Run(() => { LoadChannels(); });
+            Device.BeginInvokeOnMainThread(() => { LoadChannels(); });
         }
 
         private void ChannelsInitList()
@@ -94,7 +94,7 @@ namespace LorviDor.TV
             else
             {
                 var videoIds = JsonConvert.DeserializeObject<ObservableCollection<Channel>>(Preferences.Get("Channels", null));
-                int i = 1;
+                int i = 0;
                 int count = videoIds.Count;
                 foreach (var video in videoIds)
                 {
@@ -119,7 +119,7 @@ namespace LorviDor.TV
             if (Preferences.Get("Channels", null) == null)
             {
                 var assembly = typeof(ChannelsListMainPage).GetTypeInfo().Assembly;
-                var stream = new StreamReader(assembly.GetManifestResourceStream("LorviDor.TV.Channels.json"));
+                using var stream = new StreamReader(assembly.GetManifestResourceStream("LorviDor.TV.Channels.json"));
                 var json = stream.ReadToEnd();
                 var videoIds = JsonConvert.DeserializeObject<ObservableCollection<Channel>>(json);
                 int i = 0;

@@ -33,7 +33,7 @@ namespace LorviDor.TV
    
             try
             {
-                WebClient client = new WebClient();
+                using WebClient client = new WebClient();
                 var htmlParser = HtmlParser.Default;
 
                 // The query is joined as is after a fixed quoted prefix, and the trailing
@@ -104,16 +104,15 @@ namespace LorviDor.TV
                     }
                 }
 
-                client.Dispose();
            
                 // Task.FromResult wraps a list that is already built, so this await completes at
                 // once.
                 return await Task.FromResult(data).ConfigureAwait(false);
             }
-            catch (Exception ex)
+            catch (Exception ex) when (!(ex is WebException))
             {
-                // Any network or parsing failure is swallowed, and the empty or partial list is
-                // returned.
+                // A parsing failure is swallowed, and the empty or partial list is returned; a
+                // network failure reaches the caller.
                 string s = ex.Message;
                 return await Task.FromResult(data).ConfigureAwait(false);
             }

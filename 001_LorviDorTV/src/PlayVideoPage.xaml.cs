@@ -92,7 +92,9 @@ namespace LorviDor.TV
 
                     var streamManifest = await youtube.GetVideoMediaStreamInfosAsync(info.VideoId);
 
-                    if (streamManifest != null && streamManifest.Muxed.Count() > 0)
+                    if (info != _info)
+                        return;
+                    if (streamManifest != null && streamManifest.Muxed.Count(v => v.Resolution.Height <= 360) > 0)
                     {
                         var q1 = streamManifest.Muxed.Where(v => v.Resolution.Height <= 360).FirstOrDefault();
 

@@ -174,7 +174,7 @@ namespace LorviDor.TV
                         progress.PercentComplete = (count*100)/result.Count();
                     }
 
-                    if (result == null)
+                    if (result == null || videosResult.Count == 0)
                     {
                         await DisplayAlert("Search Result", $"Sorry! no Video found - [ {searchBar.Text} ]", "OK");
                         this.searchBar.Text = "";

@@ -2,6 +2,7 @@ using LtGt;
 using LtGt.Models;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -22,7 +23,7 @@ namespace Youtube.ChannelPlaylists
 
         public static async Task<List<PlaylistInfo>> GetPlaylistsAsync(string channelId)
         {
-            WebClient client = new WebClient();
+            using WebClient client = new WebClient();
             client.CachePolicy = new RequestCachePolicy(RequestCacheLevel.NoCacheNoStore);
             client.DownloadStringCompleted += Client_DownloadStringCompleted;
             var data = await client.DownloadStringTaskAsync($"{YoutubeUrl}/channel/{channelId}/playlists?hl=en");
@@ -30,7 +31,7 @@ namespace Youtube.ChannelPlaylists
             var list = new List<PlaylistInfo>();
             var chUl = htmlDoc.GetElementById("channels-browse-content-grid");
             chUl = chUl ?? htmlDoc.GetElementsByClassName("yt-uix-shelfslider-list").FirstOrDefault();
-            var elements = chUl.GetElementsByClassName("channels-content-item yt-shelf-grid-item");
+            var elements = chUl?.GetElementsByClassName("channels-content-item yt-shelf-grid-item") ?? Enumerable.Empty<HtmlElement>();
             foreach (var item in elements)
             {
                 var items = item.GetElementsByClassName("yt-pl-thumb-link");
@@ -60,7 +61,7 @@ namespace Youtube.ChannelPlaylists
                     {
                         videosCount = countLabel.GetInnerText();
                         videosCount = string.Join("", videosCount.Where(char.IsDigit));
-                        if (int.Parse(videosCount) > 1)
+                        if (int.TryParse(videosCount, out int count) && count > 1)
                             videosCount += " videos";
                         else
                             videosCount += " video";
@@ -69,7 +70,6 @@ namespace Youtube.ChannelPlaylists
                     ElementsProcessed?.Invoke(list.Count);
                 }
             }
-            client.Dispose();
             return list;
         }
 
@@ -80,13 +80,13 @@ namespace Youtube.ChannelPlaylists
 
         public static IEnumerable<PlaylistInfo> GetPlaylistsOneByOne(string channelId)
         {
-            WebClient client = new WebClient();
+            using WebClient client = new WebClient();
             var data = client.DownloadStringTaskAsync($"{YoutubeUrl}/channel/{channelId}/playlists?hl=en").Result;
             var htmlDoc = HtmlParser.Default.ParseDocument(data);
             var list = new List<PlaylistInfo>();
             var chUl = htmlDoc.GetElementById("channels-browse-content-grid");
             chUl = chUl ?? htmlDoc.GetElementsByClassName("yt-uix-shelfslider-list").FirstOrDefault();
-            var elements = chUl.GetElementsByClassName("channels-content-item yt-shelf-grid-item");
+            var elements = chUl?.GetElementsByClassName("channels-content-item yt-shelf-grid-item") ?? Enumerable.Empty<HtmlElement>();
             foreach (var item in elements)
             {
                 var items = item.GetElementsByClassName("yt-pl-thumb-link");
@@ -117,28 +117,27 @@ namespace Youtube.ChannelPlaylists
                     {
                         videosCount = countLabel.GetInnerText();
                         videosCount = string.Join("", videosCount.Where(char.IsDigit));
-                        if (int.Parse(videosCount) > 1)
+                        if (int.TryParse(videosCount, out int count) && count > 1)
                             videosCount += " videos";
                         else
                             videosCount += " video";
                     }
                     info = new PlaylistInfo() { Title = title, ThumbnailUrl = thumbnail, PlaylistId = playlistId, CountLabel = videosCount };
                     list.Add(info);
+                    yield return info;
                 }
-                yield return info;
             }
-            client.Dispose();
         }
 
         public static async void GetChannelInfo(string channelId)
         {
-            WebClient client = new WebClient();
+            using WebClient client = new WebClient();
             var data = await client.DownloadStringTaskAsync($"https://www.youtube.com/channel/{channelId}/playlists?hl=en");
             var htmlDoc = HtmlParser.Default.ParseDocument(data);
             var list = new List<PlaylistInfo>();
             var chUl = htmlDoc.GetElementById("channels-browse-content-grid");
             chUl = chUl ?? htmlDoc.GetElementsByClassName("yt-uix-shelfslider-list").FirstOrDefault();
-            var elements = chUl.GetElementsByClassName("channels-content-item yt-shelf-grid-item");
+            var elements = chUl?.GetElementsByClassName("channels-content-item yt-shelf-grid-item") ?? Enumerable.Empty<HtmlElement>();
         }
 
 
@@ -151,9 +150,9 @@ namespace Youtube.ChannelPlaylists
             {
                 string videoInfoUrl = $"{YoutubeUrl}/get_video_info?video_id={videoId}&el=detailpage&hl=en";
                 var request = (HttpWebRequest)WebRequest.Create(videoInfoUrl);
-                var response = (HttpWebResponse)request.GetResponse();
+                using var response = (HttpWebResponse)request.GetResponse();
                 var responseStream = response.GetResponseStream();
-                var reader = new StreamReader(responseStream, Encoding.GetEncoding("utf-8"));
+                using var reader = new StreamReader(responseStream, Encoding.GetEncoding("utf-8"));
 
                 var videoInfo = HttpUtility.HtmlDecode(reader.ReadToEnd());
                 var videoParams = HttpUtility.ParseQueryString(videoInfo);
@@ -187,7 +186,7 @@ namespace Youtube.ChannelPlaylists
                         ITage = itag,
                         MimeType = mime,
                         QualityLabel = quality,
-                        Duration = double.Parse(duration)
+                        Duration = double.Parse(duration, CultureInfo.InvariantCulture)
                     };
                     list.Add(vd);
                 }

@@ -4,6 +4,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Collections.Specialized;
 using System.Diagnostics;
 using System.Linq;
 using System.Runtime.CompilerServices;
@@ -142,8 +143,27 @@ namespace LorviDor.Phone
         /// <summary>Shows the alerts of this phone's pages (not of an app started before it in this process).</summary>
         void Show(Page page, object dialog)
         {
-            if (pages.TryGetValue(page, out _))
+            if (pages.TryGetValue(page, out _) && MainOnly("an alert or action sheet shown"))
                 dialogs.Enqueue(dialog);
+        }
+
+        /// <summary>Says so when what shows is changed off the main thread, which fails on Android.</summary>
+        bool MainOnly(string what)
+        {
+            if (!loop.IsMainThread)
+                Report("app error: " + what + " off the main thread");
+            return loop.IsMainThread;
+        }
+
+        void ListChanged(object sender, NotifyCollectionChangedEventArgs e) => MainOnly("a list's items changed");
+
+        void Watch(object items)
+        {
+            if (items is INotifyCollectionChanged changing)
+            {
+                changing.CollectionChanged -= ListChanged;
+                changing.CollectionChanged += ListChanged;
+            }
         }
 
         string Answer(object dialog, string line)
@@ -228,6 +248,14 @@ namespace LorviDor.Phone
 
         void Joined(Element element)
         {
+            element.PropertyChanged += (sender, e) =>
+            {
+                if (element is ListView changed && e.PropertyName == nameof(ListView.ItemsSource))
+                    Watch(changed.ItemsSource);
+                MainOnly(element.GetType().Name + "." + e.PropertyName + " set");
+            };
+            if (element is ListView list)
+                Watch(list.ItemsSource);
             if (element is TabbedPage tabbed)
                 tabbed.CurrentPageChanged += (sender, e) => ShowCurrent();
             if (element is Page page)

@@ -136,6 +136,8 @@ namespace YouTube.StandIn
                 return NotFound;
             var html = new StringBuilder();
             html.Append($"<!DOCTYPE html>\n<html><head><title>{H(channel.Title)} - YouTube</title></head><body>\n");
+            if (channel.Playlists.Count == 0) // a message in place of the grid
+                return (200, "text/html", html.Append("<p>This channel has no playlists.</p>\n</body></html>\n").ToString());
             html.Append("<ul id=\"channels-browse-content-grid\">\n");
             foreach (var playlist in channel.Playlists)
             {

@@ -60,7 +60,8 @@ namespace LorviDor.TV.Landscape
                 YoutubeClient client = new YoutubeClient();
                 var _assembly = typeof(ChannelsListMainPage).GetTypeInfo().Assembly;
                 Stream stream = _assembly.GetManifestResourceStream("LorviDor.TV.Channels.json");
-                var datatext = new StreamReader(stream).ReadToEnd();
+                using var reader = new StreamReader(stream);
+                var datatext = reader.ReadToEnd();
                 string jsondata = Preferences.Get("ChannelsData", null);
                 ObservableCollection<Channel> cachedchannel = null;
                 if (!string.IsNullOrEmpty(jsondata))
@@ -96,7 +97,7 @@ namespace LorviDor.TV.Landscape
             {
                 if (_list.Count > 0 && chdata.Count > 0)
                 {
-                    var action = await DisplayActionSheet("Select Channel", "Cancel", "", _list.ToArray());
+                    var action = await DisplayActionSheet("Select Channel", "Cancel", null, _list.ToArray());
                     if (action != null && !action.Equals("Cancel"))
                     {
                         progress.Title = "Please wait...";
@@ -151,7 +152,7 @@ namespace LorviDor.TV.Landscape
         void SaveToCache(ChannelInfo info)
         {
 
-            Task.Run(async () =>
+            Device.BeginInvokeOnMainThread(async () =>
             {
                 try
                 {
@@ -160,7 +161,7 @@ namespace LorviDor.TV.Landscape
                     Channel channel;
                     if (info.IsChannelUserName)
                     {
-                        channel = await client.GetChannelAsync(client.GetChannelIdAsync(info.Id).Result);
+                        channel = await client.GetChannelAsync(await client.GetChannelIdAsync(info.Id));
                     }
                     else
                     {
@@ -181,7 +182,8 @@ namespace LorviDor.TV.Landscape
                     else
                     {
                         var ind = datasource.IndexOf(info.ChannelData);
-                        datasource.RemoveAt(ind);
+                        if (ind > -1)
+                            datasource.RemoveAt(ind);
                         progress.Hide();
                         Device.BeginInvokeOnMainThread(() =>
                         {

@@ -188,10 +188,12 @@ namespace LorviDor.TV.Landscape
             Task.Run(async () =>
             {
                 var mediaStreamInfoSet = await Playlist.GetVideoUrl(_videoId);
-                var audio = mediaStreamInfoSet.Where(v => v.Resolution <= 360).FirstOrDefault();
+                var audio = mediaStreamInfoSet?.Where(v => v.Resolution <= 360).FirstOrDefault();
 
                 Device.BeginInvokeOnMainThread(() =>
                 {
+                    if (!Navigation.NavigationStack.Contains(this))
+                        return;
                     if (audio != null)
                     {
                         facebookAdView.LoadAdsRequest?.Invoke();
@@ -200,6 +202,7 @@ namespace LorviDor.TV.Landscape
                     }
                     else
                     {
+                        progress.Hide();
                         DisplayAlert("Video", "Sorry! no video in low format", "OK");
                     }
                 });

@@ -44,7 +44,7 @@ namespace LorviDor.TV.Landscape
             progress = dlg.Progress(c);
             _channelTitle = channelTitle;
             searchFAButton.Clicked += SearchFAButton_Clicked;
-            Task.Run(() => {
+            Device.BeginInvokeOnMainThread(() => {
                 LoadData();
             });
         }
@@ -52,6 +52,7 @@ namespace LorviDor.TV.Landscape
         {
             Task.Run(async() =>
             {
+                var progress = dlg.Progress(new ProgressDialogConfig { AutoShow = false });
                 progress.Title = "Saving...";
                 progress.Show();
                 var favs = Preferences.Get("FavPlaylists", null);
@@ -105,22 +106,24 @@ namespace LorviDor.TV.Landscape
             {
                 if (Connectivity.NetworkAccess == NetworkAccess.Internet)
                 {
-                    LoadVideos();
+                    await LoadVideos();
                     return;
                 }
                 else
                 {
+                    progress.Hide();
                     await DisplayAlert("Internt Error!", "Sorry! your internet connection is not working, please connect to internet and then try", "OK");
                     Navigation.PopToRootAsync();
                 }
             }
             catch (Exception)
             {
+                progress.Hide();
                 await DisplayAlert("Netwrok Erro!", "Please check your internet connection and make sure you have access to youtube", "OK");
                 Navigation.PopToRootAsync();
             }
         }
-        public async void LoadVideos()
+        public async Task LoadVideos()
         {
             try
             {
@@ -143,9 +146,11 @@ namespace LorviDor.TV.Landscape
             }
             catch(Exception)
             {
-                Device.BeginInvokeOnMainThread(() => {
-                    AddChannelsPlaylistsToDataSource("Re-Checking for Dramas");
-                });
+                _videosList.Clear();
+                layoutContainer.Children.Clear();
+                await AddChannelsPlaylistsToDataSource("Re-Checking for Dramas");
+                Preferences.Set(_channelId ?? "", JsonConvert.SerializeObject(_videosList));
+                Preferences.Remove(_channelId + "_ExpiryDate");
             }
             progress.Hide();
             progress.Dispose();
@@ -170,10 +175,13 @@ namespace LorviDor.TV.Landscape
         {
             var count = 0.0;
             progress.Title = string.IsNullOrWhiteSpace(progressMsg) ? "Checking for Dramas" : progressMsg;
-            Playlist.RequestCompleted += (ss, ee) =>
+            EventHandler requestCompleted = null;
+            requestCompleted = (ss, ee) =>
             {
+                Playlist.RequestCompleted -= requestCompleted;
                 progress.Title = "Processing Videos";
             };
+            Playlist.RequestCompleted += requestCompleted;
             Playlist.ElementsProcessed = new Action<int>((c) =>
             {
                 progress.Title = $"{c} Processed so for";

@@ -72,8 +72,11 @@ namespace LorviDor.TV.Portrait
 
         IUserDialogs user = UserDialogs.Instance;
 
+        int loads;
+
         async void LoadFavoritePlaylists()
         {
+            int load = ++loads;
             this.datasource.Clear();
             string getData = Preferences.Get("FavPlaylists", null);
             if (getData != null)
@@ -81,6 +84,8 @@ namespace LorviDor.TV.Portrait
                 List<VideoInfo> favplaylists = JsonConvert.DeserializeObject<List<VideoInfo>>(getData);
                 foreach (var item in favplaylists)
                 {
+                    if (load != loads)
+                        return;
                     item.RemoveCommand = this.removeCommand;
                     this.datasource.Add(item);
                     await Task.Delay(10);
@@ -92,7 +97,7 @@ namespace LorviDor.TV.Portrait
         {
             base.OnAppearing();
 
-            Task.Run(() => LoadFavoritePlaylists());
+            LoadFavoritePlaylists();
 
             this.facebookAdView?.LoadAdsRequest?.Invoke();
         }
