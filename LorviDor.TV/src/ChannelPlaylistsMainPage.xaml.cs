@@ -194,8 +194,8 @@ namespace LorviDor.TV
 
         private void VideoListView_ItemTapped(object sender, ItemTappedEventArgs e)
         {
-            var item = (e.Item as VideoInfo).VideoId;
-            this.Navigation.PushAsync(new LandscapeVideosPlaylistPage(item, _channelTitle));
+            var playlistId = (e.Item as VideoInfo).VideoId;
+            this.Navigation.PushAsync(new LandscapeVideosPlaylistPage(playlistId, _channelTitle));
 
         }
     }

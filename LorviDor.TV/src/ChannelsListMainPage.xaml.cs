@@ -79,8 +79,8 @@ namespace LorviDor.TV
 
         private void VideoListView_ItemTapped(object sender, ItemTappedEventArgs e)
         {
-            var videoInfo = (Channel)e.Item;
-            Navigation.PushAsync(new ChannelPlaylistsMainPage(videoInfo.Id, videoInfo.Title));
+            var channel = (Channel)e.Item;
+            Navigation.PushAsync(new ChannelPlaylistsMainPage(channel.Id, channel.Title));
         }
 
         private async void LoadChannels()
@@ -93,16 +93,16 @@ namespace LorviDor.TV
             }
             else
             {
-                var videoIds = JsonConvert.DeserializeObject<ObservableCollection<Channel>>(Preferences.Get("Channels", null));
+                var channels = JsonConvert.DeserializeObject<ObservableCollection<Channel>>(Preferences.Get("Channels", null));
                 int i = 0;
-                int count = videoIds.Count;
-                foreach (var video in videoIds)
+                int count = channels.Count;
+                foreach (var channel in channels)
                 {
-                    Channels.Add(video);
-                    channelTitles.Add(video.Title.ToLower());
+                    Channels.Add(channel);
+                    channelTitles.Add(channel.Title.ToLower());
                     i++;
-                    double var = ((double)((i*100)) / count);
-                    progress.PercentComplete = (int)Math.Ceiling(var);
+                    double percent = (double)(i * 100) / count;
+                    progress.PercentComplete = (int)Math.Ceiling(percent);
                 }
             }
 
@@ -121,15 +121,15 @@ namespace LorviDor.TV
                 var assembly = typeof(ChannelsListMainPage).GetTypeInfo().Assembly;
                 using var stream = new StreamReader(assembly.GetManifestResourceStream("LorviDor.TV.Channels.json"));
                 var json = stream.ReadToEnd();
-                var videoIds = JsonConvert.DeserializeObject<ObservableCollection<Channel>>(json);
+                var channels = JsonConvert.DeserializeObject<ObservableCollection<Channel>>(json);
                 int i = 0;
-                foreach (var video in videoIds)
+                foreach (var channel in channels)
                 {
-                    Channels.Add(video);
-                    channelTitles.Add(video.Title.ToLower());
+                    Channels.Add(channel);
+                    channelTitles.Add(channel.Title.ToLower());
                     i++;
-                    double x = ((double)((i * 100)) / videoIds.Count);
-                    progress.PercentComplete = (int)Math.Ceiling(x);
+                    double percent = (double)(i * 100) / channels.Count;
+                    progress.PercentComplete = (int)Math.Ceiling(percent);
                 }
                 Preferences.Set("Channels", JsonConvert.SerializeObject(Channels));
             }

@@ -99,21 +99,21 @@ namespace LorviDor.TV
                         var q1 = streamManifest.Muxed.Where(v => v.Resolution.Height <= 360).FirstOrDefault();
 
                         string qualityOpts = "";
-                        bool fssit = false;
+                        bool selectedAdded = false;
                         foreach (var q in streamManifest.Muxed)
                         {
                             if (q.Resolution == q1.Resolution)
                             {
-                                if (!fssit)
+                                if (!selectedAdded)
                                 {
                                     qualityOpts += "<option value='" + EncodeHtml(q1.Url) + "' selected  type=''>" + EncodeHtml(q1.VideoQualityLabel) + "</option>";
-                                    fssit = true;
+                                    selectedAdded = true;
                                 }
                             }
                             else
                                 qualityOpts += "<option value='" + EncodeHtml(q.Url) + "' type=''>" + EncodeHtml(q.VideoQualityLabel) + "</option>";
                         }
-                        string diso = isLandscap ? "inline" : "none";
+                        string arrowsDisplay = isLandscap ? "inline" : "none";
                         string html = @"<!DOCTYPE html> 
             <html> 
                 <head>
@@ -126,7 +126,7 @@ namespace LorviDor.TV
                             top: 2px;
                             left: 2px;
                             opacity: 0.5;
-                            display: " + diso + @";
+                            display: " + arrowsDisplay + @";
                         }
 
                         #right {
@@ -134,7 +134,7 @@ namespace LorviDor.TV
                             top: 2px;
                             right: 2px;
                             opacity: 0.5;
-                            display: " + diso + @";
+                            display: " + arrowsDisplay + @";
                         }
                         a.button {
                             -webkit-appearance: button;
@@ -257,10 +257,10 @@ namespace LorviDor.TV
 
         private void InitiJSInterfaceExecution()
         {
-            JSInterface.Execute = (ss) =>
+            JSInterface.Execute = (command) =>
                {
 
-                   if (ss.Equals("next"))
+                   if (command.Equals("next"))
                        currentItemIndex++;
                    else
                    {
@@ -293,10 +293,10 @@ namespace LorviDor.TV
                 {
                     isLandscap = true;
                 }
-                JSInterface.Execute = (ss) =>
+                JSInterface.Execute = (command) =>
                 {
 
-                    if (ss.Equals("next"))
+                    if (command.Equals("next"))
                         currentItemIndex++;
                     else
                     {
@@ -319,22 +319,22 @@ namespace LorviDor.TV
                     var q1 = playlist.Where(v => v.Resolution <= 720).FirstOrDefault();
 
                     string qualityOpts = "";
-                    bool fssit = false;
+                    bool selectedAdded = false;
 
                     foreach (var q in playlist)
                     {
                         if (q.Resolution == q1.Resolution)
                         {
-                            if (!fssit)
+                            if (!selectedAdded)
                             {
                                 qualityOpts += "<option value='" + EncodeHtml(q1.Url) + "' selected  type='" + EncodeHtml(q1.MimeType.ToString().ToLower()) + "'>" + EncodeHtml(q1.ResolutionLabel) + "</option>";
-                                fssit = true;
+                                selectedAdded = true;
                             }
                         }
                         else
                             qualityOpts += "<option value='" + EncodeHtml(q.Url) + "' type='" + EncodeHtml(q.MimeType.ToString().ToLower()) + "'>" + EncodeHtml(q.ResolutionLabel) + "</option>";
                     }
-                    string diso = isLandscap ? "inline" : "none";
+                    string arrowsDisplay = isLandscap ? "inline" : "none";
                     string html = @"<!DOCTYPE html> 
             <html> 
                 <head>
@@ -346,14 +346,14 @@ namespace LorviDor.TV
                             position: absolute;
                             top: 8px;
                             left: 8px;
-                            display: " + diso + @";
+                            display: " + arrowsDisplay + @";
                         }
 
                         #right {
                             position: absolute;
                             top: 8px;
                             right: 8px;
-                            display: " + diso + @";
+                            display: " + arrowsDisplay + @";
                         }
                         a.button {
                             -webkit-appearance: button;

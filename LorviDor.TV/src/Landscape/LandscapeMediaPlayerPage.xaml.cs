@@ -19,7 +19,7 @@ namespace LorviDor.TV.Landscape
         int _currentIndex;
         IUserDialogs instance = UserDialogs.Instance;
         string _videoId = "";
-        public readonly int SEC = 60000;
+        public readonly int MINUTE = 60000;
         System.Timers.Timer timer = new System.Timers.Timer();
         List<VideoInfo> _videosList = new List<VideoInfo>();
 
@@ -88,10 +88,10 @@ namespace LorviDor.TV.Landscape
 
         private void ListView_ItemTapped(object sender, ItemTappedEventArgs e)
         {
-            var view = (VideoInfo)e.Item;
-            _videoId = view.VideoId;
+            var video = (VideoInfo)e.Item;
+            _videoId = video.VideoId;
             this._currentIndex = e.ItemIndex;
-            listView.ScrollTo(view, ScrollToPosition.MakeVisible, false);
+            listView.ScrollTo(video, ScrollToPosition.MakeVisible, false);
             Init();
             intAd?.ShowAd();
         }
@@ -111,9 +111,9 @@ namespace LorviDor.TV.Landscape
             else
             {
                 _videoId = _videosList[_currentIndex].VideoId;
-                var view = _videosList.Where(v => v.VideoId == _videoId).FirstOrDefault();
-                listView.SelectedItem = view;
-                listView.ScrollTo(view, ScrollToPosition.MakeVisible, false);
+                var video = _videosList.Where(v => v.VideoId == _videoId).FirstOrDefault();
+                listView.SelectedItem = video;
+                listView.ScrollTo(video, ScrollToPosition.MakeVisible, false);
                 Init();
             }
         }
@@ -126,7 +126,7 @@ namespace LorviDor.TV.Landscape
                 Device.BeginInvokeOnMainThread(() =>
                 {
                     adView.IsVisible = false;
-                    this.timer.Interval = SEC * 2;
+                    this.timer.Interval = MINUTE * 2;
                     this.timer.Start();
                 });
                 this.isDisplayed = false;
@@ -137,7 +137,7 @@ namespace LorviDor.TV.Landscape
                 Device.BeginInvokeOnMainThread(() =>
                 {
                     adView.IsVisible = true;
-                    this.timer.Interval = SEC;
+                    this.timer.Interval = MINUTE;
                     this.timer.Start();
                     this.isDisplayed = true;
                 });
@@ -187,17 +187,17 @@ namespace LorviDor.TV.Landscape
 
             Task.Run(async () =>
             {
-                var mediaStreamInfoSet = await Playlist.GetVideoUrl(_videoId);
-                var audio = mediaStreamInfoSet?.Where(v => v.Resolution <= 360).FirstOrDefault();
+                var streams = await Playlist.GetVideoUrl(_videoId);
+                var stream = streams?.Where(v => v.Resolution <= 360).FirstOrDefault();
 
                 Device.BeginInvokeOnMainThread(() =>
                 {
                     if (!Navigation.NavigationStack.Contains(this))
                         return;
-                    if (audio != null)
+                    if (stream != null)
                     {
                         facebookAdView.LoadAdsRequest?.Invoke();
-                        this.videoPlayer.Source = Octane.Xamarin.Forms.VideoPlayer.VideoSource.FromUri(audio.Url);
+                        this.videoPlayer.Source = Octane.Xamarin.Forms.VideoPlayer.VideoSource.FromUri(stream.Url);
                         this.videoPlayer.Play();
                     }
                     else

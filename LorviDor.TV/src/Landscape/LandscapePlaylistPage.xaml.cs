@@ -158,8 +158,8 @@ namespace LorviDor.TV.Landscape
         }
         async Task LoadPlaylistDataFromCache(string expiry)
         {
-            var channels = JsonConvert.DeserializeObject<ObservableCollection<VideoInfo>>(Preferences.Get(_channelId ?? "", null));
-            foreach (var item in channels)
+            var playlists = JsonConvert.DeserializeObject<ObservableCollection<VideoInfo>>(Preferences.Get(_channelId ?? "", null));
+            foreach (var item in playlists)
             {
                 _videosList.Add(item);
                 RenderVideoThumbnails(item);

@@ -136,9 +136,9 @@ namespace LorviDor.TV.Landscape
             progress.Title = "Loading From Cache";
             string preValue = Preferences.Get($"{_playlistId}", null);
 
-            var rs = JsonConvert.DeserializeObject<ObservableCollection<VideoInfo>>(preValue);
+            var videos = JsonConvert.DeserializeObject<ObservableCollection<VideoInfo>>(preValue);
 
-            foreach (var item in rs)
+            foreach (var item in videos)
             {
                 _videosSource.Add(item);
                 RenderVideoThumbnails(item);
@@ -168,20 +168,20 @@ namespace LorviDor.TV.Landscape
             }
         }
 
-        private async Task<double> AddDataToSource(double count, IEnumerable<Video> rs)
+        private async Task<double> AddDataToSource(double count, IEnumerable<Video> videos)
         {
-            int total = rs.Count();
-            foreach (var item1 in rs)
+            int total = videos.Count();
+            foreach (var video in videos)
             {
                 count += 1;
-                var dt = item1.UploadDate.ToString("MMM-dd-yyyy") ?? "";
+                var dt = video.UploadDate.ToString("MMM-dd-yyyy") ?? "";
                 var viddata = new VideoInfo()
                 {
-                    Thumbnail = item1.Thumbnails.LowResUrl,
+                    Thumbnail = video.Thumbnails.LowResUrl,
                     Detail = dt,
-                    Title = item1.Title,
-                    VideoId = item1.Id,
-                    Duration = TimeSpan.FromMinutes(item1.Duration.TotalMinutes).ToString("hh\\:mm\\:ss")
+                    Title = video.Title,
+                    VideoId = video.Id,
+                    Duration = TimeSpan.FromMinutes(video.Duration.TotalMinutes).ToString("hh\\:mm\\:ss")
                 };
                 _videosSource.Add(viddata);
                 RenderVideoThumbnails(viddata);

@@ -223,7 +223,7 @@ namespace LorviDor.TV.Portrait
                     {
                         Channels.Add(channel);
                     }
-                    RenderVideoThumbnails(channel);
+                    RenderChannelFrame(channel);
                     if (!channelTitles.Contains(channel.Title.ToLower()))
                     {
                         channelTitles.Add(channel.Title.ToLower());
@@ -252,7 +252,7 @@ namespace LorviDor.TV.Portrait
             foreach (Channel item in channels)
             {
                 Channels.Add(item);
-                RenderVideoThumbnails(item);
+                RenderChannelFrame(item);
                 channelTitles.Add(item.Title.ToLower());
                 count++;
                 double percentComp = Convert.ToDouble(count * 100) / Convert.ToDouble(channels.Count);
@@ -294,7 +294,7 @@ namespace LorviDor.TV.Portrait
             await Task.CompletedTask;
         }
 
-        private void RenderVideoThumbnails(Channel item)
+        private void RenderChannelFrame(Channel item)
         {
             Device.BeginInvokeOnMainThread(() =>
              {
