@@ -34,7 +34,6 @@ namespace LorviDor.TV
             videoListView.ItemTapped += VideoListView_ItemTapped;
             _videosList = new ObservableCollection<VideoInfo>();
             videoListView.ItemsSource = _videosList;
-            var client = new YoutubeClient();
             progress = dlg.Progress("Initializing Playlists");
             DependencyService.Get<IFacebookAdInterstitial>().ShowAd();
             LoadData();
@@ -136,7 +135,6 @@ namespace LorviDor.TV
             videoListView.IsRefreshing = false;
             progress.Hide();
             progress.Dispose();
-            await Task.CompletedTask;
         }
 
 

@@ -95,7 +95,7 @@ namespace LorviDor.TV
                         {
                             Url = "https://www.youtube.com" + linkValue,
                             Id = linkValue.StartsWith("/user/") ? linkValue.Replace("/user/", "") : linkValue.Replace("/channel/", ""),
-                            IsChannelUserName = linkValue.StartsWith("/user/") ? true : false,
+                            IsChannelUserName = linkValue.StartsWith("/user/"),
                             LogoUrl = imageValue,
                             Title = titleValue,
                             Description = descrValue,
@@ -105,16 +105,13 @@ namespace LorviDor.TV
                 }
 
            
-                // Task.FromResult wraps a list that is already built, so this await completes at
-                // once.
-                return await Task.FromResult(data).ConfigureAwait(false);
+                return data;
             }
             catch (Exception ex) when (!(ex is WebException))
             {
                 // A parsing failure is swallowed, and the empty or partial list is returned; a
                 // network failure reaches the caller.
-                string s = ex.Message;
-                return await Task.FromResult(data).ConfigureAwait(false);
+                return data;
             }
 
                

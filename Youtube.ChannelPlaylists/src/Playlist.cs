@@ -190,7 +190,7 @@ namespace Youtube.ChannelPlaylists
                     };
                     list.Add(vd);
                 }
-                return await Task.FromResult(list);
+                return list;
             }
             catch (Exception)
             {

@@ -57,7 +57,6 @@ namespace LorviDor.TV.Landscape
             try
             {
                 facebookAdView.LoadAdsRequest?.Invoke();
-                YoutubeClient client = new YoutubeClient();
                 var _assembly = typeof(ChannelsListMainPage).GetTypeInfo().Assembly;
                 Stream stream = _assembly.GetManifestResourceStream("LorviDor.TV.Channels.json");
                 using var reader = new StreamReader(stream);

@@ -174,7 +174,6 @@ namespace LorviDor.TV.Landscape
         {
             adsContainer.IsVisible = true;
             facebookAdView.IsVisible = true;
-            YoutubeExplode.YoutubeClient yt = new YoutubeExplode.YoutubeClient();
             ProgressDialogConfig config = new ProgressDialogConfig();
 
             config.MaskType = MaskType.Clear;

@@ -154,7 +154,6 @@ namespace LorviDor.TV.Landscape
             }
             progress.Hide();
             progress.Dispose();
-            await Task.CompletedTask;
         }
         async Task LoadPlaylistDataFromCache(string expiry)
         {

@@ -218,7 +218,7 @@ namespace LorviDor.TV.Landscape
 
                 frame.Content = stackLayout;
 
-                (layoutContainer as Layout<View>).Children.Add(frame);
+                layoutContainer.Children.Add(frame);
             });
         }
     }
