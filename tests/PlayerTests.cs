@@ -9,7 +9,7 @@ using YouTube.StandIn;
 
 namespace LorviDor.Tests
 {
-    /// <summary>Jobs 7, 8 and 13: the mobile player, the YouTube app player and the web player.</summary>
+    /// <summary>The mobile player, the YouTube app player and the web player.</summary>
     public class PlayerTests : AppTest
     {
         const string Mobile = "Mobile Player - Default (Fast)", App = "Youtube App Player", Selected = @"row \(selected\)\n.*\n\s*";

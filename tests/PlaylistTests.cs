@@ -18,7 +18,7 @@ namespace LorviDor.Tests
 
         int PlaylistsPageRequests => YouTube.Requests.Count(r => r.StartsWith($"/channel/{DramaNagar}/playlists"));
 
-        // Job 5: the channel's playlists, from the site and then from the preferences.
+        // The channel's playlists, from the site and then from the preferences.
         [Fact]
         public void ChannelShowsPlaylistsFromSite_ThenFromCacheWithExpiryThreeDaysOn()
         {
@@ -66,7 +66,7 @@ namespace LorviDor.Tests
             Assert.Null(Preferences.Get(Expiry, null));
         }
 
-        // Jobs 5 and 10: marking favourites (new, again, a second one), the Favorite Dramas tab,
+        // Marking favourites (new, again, a second one), the Favorite Dramas tab,
         // its delete button (with the playlist's cached entry) and a tap on a favourite.
         [Fact]
         public void FavouritesAreMarkedOnce_ListedInTheTab_RemovedAndOpened()
@@ -122,7 +122,7 @@ namespace LorviDor.Tests
             Assert.Contains("tabs: [1] Channels* [2] Favorite Dramas", Screen);
         }
 
-        // Job 6: the newest 36 of the 38-video playlist, newest first, and the player question.
+        // The newest 36 of the 38-video playlist, newest first, and the player question.
         [Fact]
         public void PlaylistShowsNewest36VideosWithDates_TapAsksWhichPlayer()
         {
@@ -141,7 +141,7 @@ namespace LorviDor.Tests
             Assert.Contains("answer: [1] Mobile Player - Default (Fast) [2] Youtube App Player", Screen);
         }
 
-        // Jobs 5 and 6: cancel while the playlists load, an unknown playlist, and no network.
+        // Cancel while the playlists load, an unknown playlist, and no network.
         [Fact]
         public void CancelUnknownPlaylistAndNoNetworkGoBack()
         {
